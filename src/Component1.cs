@@ -168,9 +168,9 @@ namespace BatteryPlan
             String curPlan = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             process.Close();
-            String[] list =  curPlan.Split(' ');
-            // The last space-separated token of the output is taken as the plan name, with its
-            // parentheses removed.
+            String[] list =  curPlan.Trim().Split(' ');
+            // The last space-separated token of the trimmed output is taken as the plan name, with
+            // its parentheses removed.
             string result = list[list.Length-1].Replace("(","").Replace(")","");
             return result;
         }
