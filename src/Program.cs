@@ -17,6 +17,8 @@ namespace BatteryPlan
             // There is no main form. The loop ends only through Application.Exit from the quit
             // item.
             Application.Run();
+            // Disposing the component removes the tray icon when the loop has ended.
+            comp.Dispose();
         }
     }
 }
