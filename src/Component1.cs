@@ -10,7 +10,7 @@ namespace BatteryPlan
 	public partial class Component1 : System.ComponentModel.Component
 	{
         string[] plList;
-        int quiteNum;
+        int quitNum;
 
         /// <summary>
         /// The tooltip and the checked menu item both come from a powercfg query, so they show the
@@ -21,19 +21,19 @@ namespace BatteryPlan
             string curPlan = currentPlan();
             this.plList = planList();
             this.notifyIcon1.Text = curPlan;
-            setContectMenu(curPlan);
+            setContextMenu(curPlan);
         }
         /// <summary>
         /// Rebuilds the whole menu from plList. Each plan item's Tag is its index in plList. The
         /// quit item's Tag is plList.Length, which can never be a plan index.
         /// </summary>
-        private void setContectMenu(String cur) {
+        private void setContextMenu(String cur) {
             contextMenuStrip1.Items.Clear();
             int i = 0 ;
             for (i = 0; i < plList.Length; i++)
             {                
                 ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
-                String name = getPlaneName(plList[i]);
+                String name = getPlanName(plList[i]);
                 toolStripMenuItem.Text = name;
                 // This is a substring match, so the check is only as exact as the name returned by
                 // currentPlan.
@@ -48,15 +48,15 @@ namespace BatteryPlan
                 //メニューにToolStripMenuItemを追加
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
             }
-            // The quit item is added last. Its Tag is saved in quiteNum so the shared click
+            // The quit item is added last. Its Tag is saved in quitNum so the shared click
             // handler can tell it apart from the plan items.
             contextMenuStrip1.Items.Add(new ToolStripSeparator());
-            ToolStripMenuItem quiteToolStripMenuItem = new ToolStripMenuItem();
-            quiteToolStripMenuItem.Text = "終了";
-            this.quiteNum = i;
-            quiteToolStripMenuItem.Tag = i;
-            quiteToolStripMenuItem.Click += new System.EventHandler(this.contextMenuStrip_MenuClick);
-            contextMenuStrip1.Items.Add(quiteToolStripMenuItem);
+            ToolStripMenuItem quitToolStripMenuItem = new ToolStripMenuItem();
+            quitToolStripMenuItem.Text = "終了";
+            this.quitNum = i;
+            quitToolStripMenuItem.Tag = i;
+            quitToolStripMenuItem.Click += new System.EventHandler(this.contextMenuStrip_MenuClick);
+            contextMenuStrip1.Items.Add(quitToolStripMenuItem);
 
         }
 
@@ -96,7 +96,7 @@ namespace BatteryPlan
                 // display stays right even if the switch did not take effect.
                 String curPlan = currentPlan();
                 this.notifyIcon1.Text = curPlan;
-                setContectMenu(curPlan);
+                setContextMenu(curPlan);
                 this.notifyIcon1.BalloonTipText = curPlan + "に切替ました";
                 this.notifyIcon1.BalloonTipIcon = ToolTipIcon.Info;
                 this.notifyIcon1.ShowBalloonTip(1000);
@@ -106,7 +106,7 @@ namespace BatteryPlan
         private void contextMenuStrip_MenuClick(object sender, EventArgs e)
         {
             ToolStripMenuItem item = (ToolStripMenuItem)sender;
-            if ((int)item.Tag == this.quiteNum) {
+            if ((int)item.Tag == this.quitNum) {
                 Application.Exit();
                 return;
             }
@@ -115,7 +115,7 @@ namespace BatteryPlan
             changePlan(plList[(int)item.Tag]);
             String curPlan = currentPlan();
             this.notifyIcon1.Text = curPlan;
-            setContectMenu(curPlan);
+            setContextMenu(curPlan);
             notifyIcon1.BalloonTipTitle = "BatteryPlan";
             this.notifyIcon1.BalloonTipText = curPlan + "に切替ました";
             this.notifyIcon1.BalloonTipIcon = ToolTipIcon.Info;
@@ -178,7 +178,7 @@ namespace BatteryPlan
         /// Relies on a fixed token position. A line with fewer than 5 space-separated tokens
         /// throws.
         /// </summary>
-        private String getPlaneName(String list) {
+        private String getPlanName(String list) {
             String[] listElem = list.Split(' ');
             return listElem[4].Replace("(","").Replace(")","").Replace("\r","");
         }
