@@ -171,8 +171,7 @@ namespace BatteryPlan
             String[] list =  curPlan.Trim().Split(' ');
             // The last space-separated token of the trimmed output is taken as the plan name, with
             // its parentheses removed.
-            string result = list[list.Length-1].Replace("(","").Replace(")","");
-            return result;
+            return list[list.Length-1].Replace("(","").Replace(")","");
         }
         /// <summary>
         /// Relies on a fixed token position. A line with fewer than 5 space-separated tokens
